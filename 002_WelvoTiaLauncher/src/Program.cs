@@ -18,13 +18,12 @@ namespace WelvoTiaLauncher
                 Directory.SetCurrentDirectory(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
                 var argumentsList = args.ToList();
                 // The keyword is matched case-sensitively and only as the last argument. With no
-                // arguments the index is -1, so this throws, the outer catch swallows it, and
-                // nothing starts.
-                if ("kill".Equals(argumentsList[argumentsList.Count - 1]))
+                // arguments there is no last argument, so WelvoTia starts with none.
+                if ("kill".Equals(argumentsList.LastOrDefault()))
                 {
                     KillApp();
                 }
-                else if ("restart".Equals(argumentsList[argumentsList.Count - 1]))
+                else if ("restart".Equals(argumentsList.LastOrDefault()))
                 {
                     argumentsList.RemoveAt(argumentsList.Count - 1);
                     RestartApp(argumentsList.ToArray());
@@ -43,7 +42,7 @@ namespace WelvoTiaLauncher
         {
             try
             {
-                foreach (var process in Process.GetProcessesByName("WelvoTia"))
+                foreach (var process in GetWelvoTiaProcesses())
                 {
                     // Each kill has its own catch so a copy that fails or has already exited does
                     // not stop the others.
@@ -61,13 +60,38 @@ namespace WelvoTiaLauncher
             }
         }
 
+        /// <summary>
+        /// The running WelvoTia copies. Under Mono each copy bears the runtime's name, so there a
+        /// copy is the mono process whose program is WelvoTia.exe.
+        /// </summary>
+        private static Process[] GetWelvoTiaProcesses()
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                return Process.GetProcessesByName("WelvoTia");
+            }
+            return Process.GetProcesses().Where(process =>
+            {
+                try
+                {
+                    var commandLine = File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0');
+                    return Path.GetFileName(commandLine[0]).StartsWith("mono")
+                        && Path.GetFileName(commandLine.Skip(1).FirstOrDefault(argument => !argument.StartsWith("-"))) == "WelvoTia.exe";
+                }
+                catch
+                {
+                    return false;
+                }
+            }).ToArray();
+        }
+
         public static void RestartApp(string[] arguments)
         {
             try
             {
                 // The snapshot is taken before the new copy starts, so only older copies are
                 // killed.
-                var oldProcesses = Process.GetProcessesByName("WelvoTia");
+                var oldProcesses = GetWelvoTiaProcesses();
                 Process.Start("WelvoTia.exe", string.Join(" ", arguments));
                 // Gives the new copy two seconds to start before the old ones are killed.
                 Thread.Sleep(2000);
