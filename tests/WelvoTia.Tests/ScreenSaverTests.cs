@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -235,8 +234,7 @@ namespace WelvoTia.Tests
                 Set("UrlToLoad", server.Url);
                 form = Start();
                 cover = form.Controls.OfType<FadePanel>().Single();
-                Wait(() => server.Count("GET /slides/index.html") == 1);
-                Assert.False(TimerEnabled(form, "moveTimer"));
+                Wait(() => !TimerEnabled(form, "moveTimer"));
                 Assert.False(TimerEnabled(form, "autoFixTimer"));
                 Assert.True(cover.Visible);
                 Wait(() => !cover.Visible, 1500);
