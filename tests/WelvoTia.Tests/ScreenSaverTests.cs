@@ -103,9 +103,14 @@ namespace WelvoTia.Tests
             return form.Controls.OfType<TransparentTextArea>().Single();
         }
 
+        static FadePanel Cover(ScreenSaverForm form)
+        {
+            return form.Controls.OfType<FadePanel>().Single();
+        }
+
         static PictureBox Logo(ScreenSaverForm form)
         {
-            return form.Controls.OfType<FadePanel>().Single().Controls.OfType<PictureBox>().Single();
+            return Cover(form).Controls.OfType<PictureBox>().Single();
         }
 
         static bool TimerEnabled(ScreenSaverForm form, string name)
@@ -224,7 +229,7 @@ namespace WelvoTia.Tests
             {
                 Set("UrlToLoad", server.Url + "other.html");
                 var form = Start();
-                var cover = form.Controls.OfType<FadePanel>().Single();
+                var cover = Cover(form);
                 Wait(() => server.Count("GET /other.html") == 1);
                 Thread.Sleep(500);
                 Assert.True(cover.Visible);
@@ -233,7 +238,7 @@ namespace WelvoTia.Tests
 
                 Set("UrlToLoad", server.Url);
                 form = Start();
-                cover = form.Controls.OfType<FadePanel>().Single();
+                cover = Cover(form);
                 Wait(() => !TimerEnabled(form, "moveTimer"));
                 Assert.False(TimerEnabled(form, "autoFixTimer"));
                 Assert.True(cover.Visible);
@@ -258,7 +263,7 @@ namespace WelvoTia.Tests
             }))
             {
                 Set("UrlToLoad", server.Url);
-                var cover = Start().Controls.OfType<FadePanel>().Single();
+                var cover = Cover(Start());
                 Wait(() => requests == 1);
                 Wait(() => !cover.Visible, 35000);
                 Assert.Equal(2, server.Count("GET /"));
