@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace WelvoTiaLauncher
@@ -30,7 +31,7 @@ namespace WelvoTiaLauncher
                 }
                 else
                 {
-                    Process.Start("WelvoTia.exe", string.Join(" ", args));
+                    Process.Start("WelvoTia.exe", JoinArguments(args));
                 }
             }
             catch
@@ -92,7 +93,7 @@ namespace WelvoTiaLauncher
                 // The snapshot is taken before the new copy starts, so only older copies are
                 // killed.
                 var oldProcesses = GetWelvoTiaProcesses();
-                Process.Start("WelvoTia.exe", string.Join(" ", arguments));
+                Process.Start("WelvoTia.exe", JoinArguments(arguments));
                 // Gives the new copy two seconds to start before the old ones are killed.
                 Thread.Sleep(2000);
                 foreach (var process in oldProcesses)
@@ -109,6 +110,16 @@ namespace WelvoTiaLauncher
             catch
             {
             }
+        }
+
+        /// <summary>
+        /// Joins the arguments into one command line. Each one is quoted, with its quotes and the
+        /// backslashes before them escaped, so that WelvoTia gets an argument with spaces whole.
+        /// </summary>
+        private static string JoinArguments(string[] arguments)
+        {
+            return string.Join(" ", arguments.Select(argument =>
+                "\"" + Regex.Replace(Regex.Replace(argument, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\""));
         }
     }
 }

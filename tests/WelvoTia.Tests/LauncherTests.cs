@@ -26,8 +26,9 @@ namespace WelvoTia.Tests
         }
 
         /// <summary>
-        /// The running WelvoTia.exe copies by process id, each with its command line. Under Mono
-        /// each one bears the runtime's name, so they are found by their command line.
+        /// The running WelvoTia.exe copies by process id, each with its command line, whose
+        /// arguments are split by '\0'. Under Mono each one bears the runtime's name, so they are
+        /// found by their command line.
         /// </summary>
         static Dictionary<int, string> Running()
         {
@@ -39,7 +40,7 @@ namespace WelvoTia.Tests
                     var commandLine = File.ReadAllText(folder + "/cmdline");
                     if (commandLine.Contains("WelvoTia.exe\0"))
                     {
-                        running[int.Parse(Path.GetFileName(folder))] = commandLine.Replace('\0', ' ').Trim();
+                        running[int.Parse(Path.GetFileName(folder))] = commandLine.TrimEnd('\0');
                     }
                 }
                 catch (Exception)
@@ -52,8 +53,8 @@ namespace WelvoTia.Tests
         [Fact]
         public void StartRunsWelvoTiaWithTheArguments()
         {
-            Launch("first", "second");
-            Wait(() => Running().Values.Any(c => c.EndsWith("WelvoTia.exe first second")));
+            Launch("first", "C:\\My Folder\\", "say \"hi\"");
+            Wait(() => Running().Values.Any(c => c.EndsWith("WelvoTia.exe\0first\0C:\\My Folder\\\0say \"hi\"")));
         }
 
         [Fact]
@@ -79,12 +80,12 @@ namespace WelvoTia.Tests
             Launch("old");
             Wait(() => Running().Count == 1);
             var watch = Stopwatch.StartNew();
-            Launch("new", "restart");
+            Launch("new one", "restart");
             Assert.True(watch.ElapsedMilliseconds >= 2000);
             Wait(() =>
             {
                 var running = Running().Values.ToList();
-                return running.Count == 1 && running[0].EndsWith("WelvoTia.exe new");
+                return running.Count == 1 && running[0].EndsWith("WelvoTia.exe\0new one");
             });
         }
     }
