@@ -34,8 +34,10 @@ namespace WelvoTiaLauncher
                     Process.Start("WelvoTia.exe", JoinArguments(args));
                 }
             }
-            catch
+            catch (Exception Error)
             {
+                Console.Error.WriteLine(Error.Message);
+                Environment.ExitCode = 1;
             }
         }
 
@@ -107,8 +109,10 @@ namespace WelvoTiaLauncher
                     }
                 }
             }
-            catch
+            catch (Exception Error)
             {
+                Console.Error.WriteLine(Error.Message);
+                Environment.ExitCode = 1;
             }
         }
 
