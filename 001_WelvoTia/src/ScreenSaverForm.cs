@@ -96,6 +96,7 @@ namespace WelvoTia
                         // kept.
                         if (!File.Exists("custom\\logo_remote.png"))
                         {
+                            Directory.CreateDirectory("custom");
                             using (WebClient wc = new WebClient())
                             {
                                 wc.DownloadFile(customLogoPath, "custom\\logo_remote.png");
@@ -204,12 +205,14 @@ namespace WelvoTia
         {
             // This key is only opened, not created, so a missing key gives null and the start URL
             // is left empty.
-            RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\WelvoTia");
-            if (key == null)
+            using (RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\WelvoTia"))
             {
-                return null;
+                if (key == null)
+                {
+                    return null;
+                }
+                return (string)key.GetValue("UrlToLoad");
             }
-            return (string)key.GetValue("UrlToLoad");
         }
 
         #endregion
